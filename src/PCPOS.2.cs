@@ -207,11 +207,11 @@ namespace PcPosClassLibrary
                 dataRecieved.HasError = true;
                 dataRecieved.ErrorCode = 131;
                 dataRecieved.ErrorMessage = "خطا : Invalid Price(Incorrect Format)";
-                if (dataRecieved.HasError == true)
+                if (dataRecieved.HasError == true && sp != null)
                 {
                     // Pending serial input is dropped before the error is raised, so stale bytes
                     // are not read as the response to the next command. The HasError test is
-                    // always true at this point.
+                    // always true at this point. In LAN mode there is no port to discard.
                     sp.DiscardInBuffer();
                 };
                 // Callers receive local validation errors through the same event as terminal
@@ -329,7 +329,7 @@ namespace PcPosClassLibrary
                 dataRecieved.HasError = true;
                 dataRecieved.ErrorCode = 131;
                 dataRecieved.ErrorMessage = "خطا : Invalid Price(Incorrect Format)";
-                if (dataRecieved.HasError == true)
+                if (dataRecieved.HasError == true && sp != null)
                 {
                     sp.DiscardInBuffer();
                 };
@@ -567,7 +567,7 @@ namespace PcPosClassLibrary
                 dataRecieved.ErrorCode = 131;
                 // The bill checks reuse the same code 131 and message as the voucher price check.
                 dataRecieved.ErrorMessage = "خطا : Invalid Price(Incorrect Format)";
-                if (dataRecieved.HasError == true)
+                if (dataRecieved.HasError == true && sp != null)
                 {
                     sp.DiscardInBuffer();
                 };
@@ -657,7 +657,7 @@ namespace PcPosClassLibrary
                 dataRecieved.HasError = true;
                 dataRecieved.ErrorCode = 131;
                 dataRecieved.ErrorMessage = "خطا : Invalid Price(Incorrect Format)";
-                if (dataRecieved.HasError == true)
+                if (dataRecieved.HasError == true && sp != null)
                 {
                     sp.DiscardInBuffer();
                 };

@@ -102,7 +102,7 @@ namespace PcPosClassLibrary
                             recieved.HasError = re.HasError;
                             recieved.ErrorCode = re.ErrorCode;
                             recieved.ErrorMessage = re.ErrorMessage;
-                            if (recieved.HasError)
+                            if (recieved.HasError && this.sp != null)
                             {
                                 this.sp.DiscardInBuffer();
                             }

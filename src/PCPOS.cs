@@ -331,6 +331,7 @@ namespace PcPosClassLibrary
                 {
                     NetworkStream ns = client.GetStream();
                     ns.Write(b, 0, b.Length);
+                    new Thread(postProcess) { IsBackground = true }.Start();
                 }
                 else
                 {
@@ -565,6 +566,78 @@ namespace PcPosClassLibrary
 
             return recievedData;
         }
+        private RecievedData doTransaction(int operation)
+        {
+            return doTransaction(operation, null);
+        }
+        private RecievedData doTransactionLan(int operation)
+        {
+            return doTransaction(operation, null);
+        }
+        private RecievedData doTransactionLan(int operation, string timeout)
+        {
+            return doTransaction(operation, timeout);
+        }
+        /// <summary>
+        /// Sends the request that the operation code names and waits, at most timeout seconds (60
+        /// by default), for the reply that the receive path raises through DataRecieved. In serial
+        /// mode the waiting thread runs sp_DataReceived itself, since the sync constructor hooks no
+        /// DataReceived. In LAN mode postProcess raises the reply.
+        /// </summary>
+        private RecievedData doTransaction(int operation, string timeout)
+        {
+            RecievedData reply = null;
+            DataRecievedEventHandler onReply = delegate (object sender, DataRecievedArgs e) { reply = e.recievedData; };
+            this.timeout = timeout == null ? 60 : Convert.ToInt32(timeout);
+            DataRecieved += onReply;
+            try
+            {
+                switch (operation)
+                {
+                    case 1:
+                        if (timeout == null) Report(); else Report(timeout);
+                        break;
+                    case 3:
+                        if (timeout == null) Sale(price); else Sale(price, timeout);
+                        break;
+                    case 4:
+                        if (timeout == null) InsurranceSale(price, insuranceId); else InsurranceSale(price, insuranceId, timeout);
+                        break;
+                    case 5:
+                    case 6:
+                        if (timeout == null) Receipt(); else Receipt(timeout);
+                        break;
+                    case 7:
+                        cancelTrans();
+                        break;
+                    case 8:
+                        Finish();
+                        break;
+                    case 9:
+                        if (timeout == null) eVoucher(voucherOperator, vprice); else eVoucher(voucherOperator, vprice, timeout);
+                        break;
+                    case 10:
+                        if (timeout == null) BalanceEnquiry(); else BalanceEnquiry(timeout);
+                        break;
+                    case 11:
+                        if (timeout == null) BillPayment(billId, billPaymentId); else BillPayment(billId, billPaymentId, timeout);
+                        break;
+                }
+                DateTime end = DateTime.Now.AddSeconds(this.timeout);
+                while (reply == null && DateTime.Now < end)
+                {
+                    if (!isLan && sp.BytesToRead > 0)
+                        sp_DataReceived(sp, null);
+                    else
+                        Thread.Sleep(10);
+                }
+            }
+            finally
+            {
+                DataRecieved -= onReply;
+            }
+            return reply ?? setErrorTransactionStatus(132);
+        }
         /// <summary>
         /// Packet layout: bytes 0..3 hold the payload length, bytes 4..7 the type codes, and the
         /// payload starts at offset 16. Fields are separated by byte 28, and the digest follows the
@@ -703,7 +776,7 @@ namespace PcPosClassLibrary
                 recievedData.HasError = true;
                 recievedData.ErrorCode = 131;
                 recievedData.ErrorMessage = "خطا : Invalid Price(Incorrect Format)";
-                if (recievedData.HasError)
+                if (recievedData.HasError && sp != null)
                 {
 
                     sp.DiscardInBuffer();
@@ -761,7 +834,7 @@ namespace PcPosClassLibrary
                 recievedData.HasError = true;
                 recievedData.ErrorCode = 131;
                 recievedData.ErrorMessage = "خطا : Invalid Price(Incorrect Format)";
-                if (recievedData.HasError)
+                if (recievedData.HasError && sp != null)
                 {
 
                     sp.DiscardInBuffer();
@@ -821,7 +894,7 @@ namespace PcPosClassLibrary
                 recievedData.HasError = true;
                 recievedData.ErrorCode = 131;
                 recievedData.ErrorMessage = "خطا : Invalid Price(Incorrect Format)";
-                if (recievedData.HasError)
+                if (recievedData.HasError && sp != null)
                 {
 
                     sp.DiscardInBuffer();
@@ -885,7 +958,7 @@ namespace PcPosClassLibrary
                 recievedData.HasError = true;
                 recievedData.ErrorCode = 131;
                 recievedData.ErrorMessage = "خطا : Invalid Price(Incorrect Format)";
-                if (recievedData.HasError)
+                if (recievedData.HasError && sp != null)
                 {
 
                     sp.DiscardInBuffer();
