@@ -97,7 +97,7 @@ namespace PcPosClassLibrary
                         {
                             readHeader = true;
                             re = this.handleTransactionStatus(buffAll);
-                            RecievedData recieved = this.parsResponse(buffAll);
+                            RecievedData recieved = isReport ? this.parsResponseReport(buffAll) : this.parsResponse(buffAll);
                             Console.WriteLine(BitConverter.ToString(buffAll));
                             recieved.HasError = re.HasError;
                             recieved.ErrorCode = re.ErrorCode;

@@ -81,6 +81,7 @@ namespace PcPosClassLibrary
         byte[] remain = new byte[7];
         int payloadLen;
         bool isLan;
+        bool isReport;
         string date;
         long price;
         long insuranceId;
@@ -271,7 +272,7 @@ namespace PcPosClassLibrary
                             recievedData = handleTransactionStatus(receivedData);
                             #endregion
                             #region Handling PosResponse
-                            RecievedData recievedData2 = parsResponse(receivedData);
+                            RecievedData recievedData2 = isReport ? parsResponseReport(receivedData) : parsResponse(receivedData);
                             Console.WriteLine(BitConverter.ToString(receivedData));
 
                             // The error fields come from the transaction-status pass over the same
@@ -309,6 +310,8 @@ namespace PcPosClassLibrary
         /// </summary>
         private void sendData(byte[] data, int length)
         {
+            // The reply to a report has a balance section, which only parsResponseReport reads.
+            isReport = data[4] == 0x50 && data[5] == 0x50 && data[6] == 0x50 && data[7] == 0x51;
             byte[] b = new byte[length];
             Buffer.BlockCopy(data, 0, b, 0, length);
             string datastring = "";

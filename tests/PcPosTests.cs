@@ -106,4 +106,34 @@ public class PcPosTests : IDisposable
         Assert.True(reply.HasError);
         Assert.Equal(131, reply.ErrorCode);
     }
+
+    static void Section(string succeeded, string failed, string total, string succ, string unSucc, string sum)
+    {
+        Assert.Equal(new[] { succeeded, failed, total }, new[] { Trimmed(succ), Trimmed(unSucc), Trimmed(sum) });
+    }
+
+    static void ReportsTwoSalesABalanceEnquiryAndAnEVoucher(RecievedData report)
+    {
+        Assert.False(report.HasError, report.ErrorMessage);
+        Section("2", "0", "8000", report.ReportPurchaseSucc, report.ReportPurchaseUnSucc, report.ReportPurchaseTotal);
+        Section("0", "0", "0", report.ReportBillSucc, report.ReportBillUnSucc, report.ReportBillTotal);
+        Section("1", "0", "0", report.ReportBalanceSucc, report.ReportBalanceUnSucc, report.ReportBalanceTotal);
+        Section("1", "0", "10000", report.ReportEVoucherSucc, report.ReportEVoucherUnSucc, report.ReportEVoucherTotal);
+    }
+
+    PCPOS AfterTwoSalesABalanceEnquiryAndAnEVoucher()
+    {
+        PCPOS pos = Lan();
+        pos.SyncSale(3000);
+        pos.SyncSale(5000);
+        pos.SyncBalanceEnquiry();
+        pos.SynceVoucher(1, 1);
+        return pos;
+    }
+
+    [Fact]
+    public void SyncReportReturnsEachSection()
+    {
+        ReportsTwoSalesABalanceEnquiryAndAnEVoucher(AfterTwoSalesABalanceEnquiryAndAnEVoucher().SyncReport());
+    }
 }
