@@ -45,6 +45,7 @@ namespace PosTerminal
         int sequence;
         TcpListener listener;
         Process socat;
+        string[] links;
 
         public Terminal(long balance, string password)
         {
@@ -58,6 +59,7 @@ namespace PosTerminal
             for (int i = 0; i + 1 < args.Length; i += 2)
                 settings[args[i]] = args[i + 1];
             var terminal = new Terminal(long.Parse(settings["--balance"]), settings["--password"]);
+            Console.CancelKeyPress += (sender, e) => terminal.Dispose();
             Console.WriteLine("stand-in terminal on 127.0.0.1:" + terminal.ListenTcp(int.Parse(settings["--port"])));
             if (settings["--serial"] != null)
             {
@@ -87,6 +89,7 @@ namespace PosTerminal
         public void ServeSerial(string path)
         {
             string own = path + ".terminal";
+            links = new[] { path, own };
             socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + path + " pty,raw,echo=0,link=" + own) { UseShellExecute = false });
             for (int i = 0; i < 250 && !(File.Exists(path) && File.Exists(own)); i++)
                 Thread.Sleep(20);
@@ -100,7 +103,11 @@ namespace PosTerminal
             if (listener != null)
                 listener.Stop();
             if (socat != null && !socat.HasExited)
+            {
                 socat.Kill();
+                foreach (string link in links)
+                    File.Delete(link);
+            }
         }
 
         static void Start(ThreadStart work)

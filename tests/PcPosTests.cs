@@ -7,11 +7,11 @@ using Xunit;
 
 /// <summary>
 /// The library's jobs through its public API, against a fresh stand-in terminal per test (card
-/// balance 100000, terminal password 1234), over TCP and over a socat pty pair.
+/// balance 1000000, terminal password 1234), over TCP and over a socat pty pair.
 /// </summary>
 public class PcPosTests : IDisposable
 {
-    readonly Terminal terminal = new Terminal(100000, "1234");
+    readonly Terminal terminal = new Terminal(1000000, "1234");
     readonly int port;
 
     public PcPosTests()
@@ -92,7 +92,7 @@ public class PcPosTests : IDisposable
     {
         foreach (PCPOS pos in new[] { Lan(), new PCPOS(SerialLine(), true) })
         {
-            RecievedData reply = pos.SyncSale(100001);
+            RecievedData reply = pos.SyncSale(1000001);
             Assert.True(reply.HasError);
             Assert.Equal(51, reply.ErrorCode);
         }
@@ -135,5 +135,104 @@ public class PcPosTests : IDisposable
     public void SyncReportReturnsEachSection()
     {
         ReportsTwoSalesABalanceEnquiryAndAnEVoucher(AfterTwoSalesABalanceEnquiryAndAnEVoucher().SyncReport());
+    }
+
+    [Fact]
+    public void ReportRaisesEachSection()
+    {
+        PCPOS pos = AfterTwoSalesABalanceEnquiryAndAnEVoucher();
+        ReportsTwoSalesABalanceEnquiryAndAnEVoucher(Raised(pos, () => pos.Report("30")));
+    }
+
+    [Fact]
+    public void InsurranceSaleEchoesTheAmountAndRefusesNoPrice()
+    {
+        PCPOS pos = Lan();
+        Approved(Raised(pos, () => pos.InsurranceSale(4000, 77)), "4000");
+        Approved(pos.SyncInsurranceSale(6000, 77, "30"), "6000");
+        Assert.Equal(131, pos.SyncInsurranceSale(0, 77).ErrorCode);
+    }
+
+    [Fact]
+    public void ReceiptRepeatsTheLastApprovedTransaction()
+    {
+        PCPOS pos = Lan();
+        RecievedData sale = pos.SyncSale(2500);
+        foreach (RecievedData receipt in new[] { Raised(pos, () => pos.Receipt()), pos.SyncReceipt("30"), pos.SyncprintReceipt() })
+        {
+            Approved(receipt, "2500");
+            Assert.Equal(sale.SequenceNumber, receipt.SequenceNumber);
+            Assert.Equal(sale.ReferenceNumber, receipt.ReferenceNumber);
+        }
+    }
+
+    [Fact]
+    public void CancelAndFinishAreApproved()
+    {
+        PCPOS pos = Lan();
+        Approved(pos.SynccancelTrans(), "");
+        Approved(pos.SyncFinish(), "");
+    }
+
+    [Fact]
+    public void EVoucherSendsTheAmountOfItsPriceAndNothingForOtherPrices()
+    {
+        PCPOS pos = Lan();
+        Approved(Raised(pos, () => pos.eVoucher(1, 10)), "100000");
+        Approved(pos.SynceVoucher(2, 5, "30"), "50000");
+        Assert.Equal(131, pos.SynceVoucher(1, 0).ErrorCode);
+        Assert.Equal(132, pos.SynceVoucher(1, 3, "1").ErrorCode);
+    }
+
+    [Fact]
+    public void BalanceEnquiryAnswersTheBalanceLessASale()
+    {
+        PCPOS pos = Lan();
+        pos.SyncSale(10000);
+        Approved(Raised(pos, () => pos.BalanceEnquiry()), "990000");
+        Approved(pos.SyncBalanceEnquiry("30"), "990000");
+    }
+
+    [Fact]
+    public void RefundGivesTheAmountBackOnce()
+    {
+        PCPOS pos = Lan();
+        int sequence = int.Parse(pos.SyncSale(7000).SequenceNumber);
+        Approved(Raised(pos, () => pos.Refund("1234", sequence)), "7000");
+        Assert.Contains("already reversed", Raised(pos, () => pos.Refund("1234", sequence)).ErrorMessage);
+        Assert.Contains("Record Not Found", Raised(pos, () => pos.Refund("1234", 99)).ErrorMessage);
+        Assert.Equal(121, Raised(pos, () => pos.Refund("4321", sequence)).ErrorCode);
+    }
+
+    [Fact]
+    public void BillPaymentPaysTheAmountOfThePaymentId()
+    {
+        PCPOS pos = Lan();
+        Approved(Raised(pos, () => pos.BillPayment("1234567", "4512345")), "45000");
+        Approved(pos.SyncBillPayment("1234567", "2012345", "30"), "20000");
+        Assert.Equal(131, pos.SyncBillPayment("0", "2012345").ErrorCode);
+        Assert.Throws<FormatException>(() => pos.BillPayment("12a4", "2012345"));
+    }
+
+    [Fact]
+    public void MerchantBalanceIsTheApprovedPurchasesLessRefunds()
+    {
+        PCPOS pos = Lan();
+        pos.SyncSale(30000);
+        int refunded = int.Parse(pos.SyncSale(20000).SequenceNumber);
+        Raised(pos, () => pos.Refund("1234", refunded));
+        Approved(Raised(pos, () => pos.MerchantBalance("1234")), "30000");
+        Approved(Raised(pos, () => pos.MerchantBalance("1234", "30")), "30000");
+    }
+
+    [Fact]
+    public void SerialLineTakesATimeoutAndOpensAgainAfterClose()
+    {
+        string line = SerialLine();
+        PCPOS pos = new PCPOS(line, true);
+        Approved(pos.SyncSale(7000, "30"), "7000");
+        pos.Close();
+        Assert.Throws<InvalidOperationException>(() => pos.SyncSale(7000));
+        Approved(new PCPOS(line, true).SyncBalanceEnquiry(), "993000");
     }
 }
