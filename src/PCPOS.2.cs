@@ -120,8 +120,8 @@ namespace PcPosClassLibrary
         public void eVoucher(int voucherOperator, int price)
         {
             // Zero or negative prices skip the packet and report error 131 through the
-            // data-received event instead. Positive values other than 1, 2, 5, 10 and 50 fall to
-            // the return further down.
+            // data-received event instead. Positive values other than 1, 2, 5, 10 and 50 raise
+            // the same error further down and return.
             if (price> 0)
             {
                 readHeader = false;
@@ -179,8 +179,8 @@ namespace PcPosClassLibrary
                 }
                 else
                 {
-                    // Returning here leaves the method without sending anything and without
-                    // raising the data-received event.
+                    // Nothing is sent: the price is invalid, so error 131 is raised.
+                    OnDataRecieved(new DataRecievedArgs() { recievedData = setErrorTransactionStatus(131) });
                     return;
                 }// end if else 
                 // 5. indication fields
@@ -282,6 +282,7 @@ namespace PcPosClassLibrary
                 }
                 else
                 {
+                    OnDataRecieved(new DataRecievedArgs() { recievedData = setErrorTransactionStatus(131) });
                     return;
                 }// end if else 
                  // 5. indication fields
@@ -509,9 +510,9 @@ namespace PcPosClassLibrary
          /// <param name="billPaymentId">Payment ID</param>
         public void BillPayment(String billId, String billPaymentId)
         {
-            // Convert.ToInt64 throws FormatException on non-numeric bill ids. A null id gives 0,
-            // and 0 or less takes the error branch with code 131.
-            if (Convert.ToInt64(billId) > 0)
+            // A bill id that is null, not a number, or 0 or less takes the error branch with code
+            // 131.
+            if (long.TryParse(billId, out long id) && id > 0)
             {
                 //*************************************************************************
                 readHeader = false;
@@ -585,7 +586,7 @@ namespace PcPosClassLibrary
         {
             // The check on the bill id happens before any timeout parsing, so a bad timeout string
             // only throws once the bill id has passed.
-            if (Convert.ToInt64(billId) > 0)
+            if (long.TryParse(billId, out long id) && id > 0)
             {
                 //*************************************************************************
                 readHeader = false;

@@ -67,6 +67,8 @@ namespace PcPosClassLibrary
 
                         data.Length - 20);
 
+                    sha1.Dispose();
+
                     byte[] arrHashedDataRead = new byte[20];
 
                     System.Buffer.BlockCopy(data, data.Length - 20,
@@ -197,7 +199,7 @@ namespace PcPosClassLibrary
 
                         {
 
-                            int j2 = i2 - 4;
+                            int j2 = i2 - 5;
 
                             while (j2 > 5)
 
@@ -235,7 +237,7 @@ namespace PcPosClassLibrary
 
                         ++str_pointer;
 
-                        if (i2 == 0 && str_pointer > data_length - 20)
+                        if (str_pointer > data_length - 20)
 
                         {
 
@@ -265,7 +267,7 @@ namespace PcPosClassLibrary
 
                         ++str_pointer;
 
-                        if (i2 == 0 && str_pointer > data_length - 20)
+                        if (str_pointer > data_length - 20)
 
                         {
 
@@ -911,6 +913,8 @@ namespace PcPosClassLibrary
 
                         data.Length - 20);
 
+                    sha1.Dispose();
+
                     byte[] arrHashedDataRead = new byte[20];
 
                     System.Buffer.BlockCopy(data, data.Length - 20,
@@ -1045,7 +1049,7 @@ namespace PcPosClassLibrary
 
                 {
 
-                    int j2 = i2 - 4;
+                    int j2 = i2 - 5;
 
                     while (j2 > 5)
 

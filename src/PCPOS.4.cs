@@ -12,7 +12,8 @@ namespace PcPosClassLibrary
         private void postProcess()
         {
             bool timeout = false;
-            byte[] buffAll = null;
+            // A read that fails leaves this empty frame, which the parsers refuse, in place of the reply.
+            byte[] buffAll = new byte[20 + 16];
             int recievedLength = 0;
             int length;
 
@@ -59,6 +60,7 @@ namespace PcPosClassLibrary
                 catch
                 {
                     Console.WriteLine("error");
+                    timeout = true;
                 }
                 Console.WriteLine(recievedLength);
                 int errorNum = 0;
@@ -71,7 +73,7 @@ namespace PcPosClassLibrary
                         {
                             re = this.setErrorTransactionStatus(132);
                         }
-                        if (header[4] == 1 && header[5] == 119)
+                        else if (header[4] == 1 && header[5] == 119)
                         {
                             if (header[6] == 1 && header[7] == 112)
                             {
@@ -96,12 +98,17 @@ namespace PcPosClassLibrary
                         if (readHeader)
                         {
                             readHeader = true;
-                            re = this.handleTransactionStatus(buffAll);
+                            if (!re.HasError)
+                                re = this.handleTransactionStatus(buffAll);
                             RecievedData recieved = isReport ? this.parsResponseReport(buffAll) : this.parsResponse(buffAll);
                             Console.WriteLine(BitConverter.ToString(buffAll));
-                            recieved.HasError = re.HasError;
-                            recieved.ErrorCode = re.ErrorCode;
-                            recieved.ErrorMessage = re.ErrorMessage;
+                            // A reply that the parser refused keeps its error unless the header or status names one.
+                            if (re.HasError || !recieved.HasError)
+                            {
+                                recieved.HasError = re.HasError;
+                                recieved.ErrorCode = re.ErrorCode;
+                                recieved.ErrorMessage = re.ErrorMessage;
+                            }
                             if (recieved.HasError && this.sp != null)
                             {
                                 this.sp.DiscardInBuffer();
@@ -138,7 +145,7 @@ namespace PcPosClassLibrary
                     recieved = new RecievedData();
                     recieved.ErrorMessage = "خطا : already reversed";
                     recieved.HasError = true;
-                    recieved.ErrorCode = 25;
+                    recieved.ErrorCode = 2;
                     break;
                 case 3:
                     recieved = new RecievedData();

@@ -148,10 +148,12 @@ namespace PcPosClassLibrary
         }
         /// <summary>
         /// The port is set to null only after it is closed, so a port that was already closed stays
-        /// referenced.
+        /// referenced. In LAN mode the connection is closed.
         /// </summary>
         public void Dispose()
         {
+            if (isLan)
+                client.Close();
             if (sp != null)
             {
                 if (sp.IsOpen)
@@ -256,7 +258,7 @@ namespace PcPosClassLibrary
                         // event resumes here without rereading the header.
                         if (readHeader && sp.BytesToRead >= payloadLen + 20)
                         {
-                            readHeader = true;
+                            readHeader = false;
                             // The buffer holds the full frame (16 header, payloadLen payload, 20
                             // digest) so the parsers see the same layout that was sent.
                             byte[] receivedData = new byte[payloadLen + 20 + 16];
@@ -269,18 +271,22 @@ namespace PcPosClassLibrary
                             Console.WriteLine("parse response" + ((SerialPort)sender).BytesToRead.ToString());
 
                             #region Transaction Status
-                            recievedData = handleTransactionStatus(receivedData);
+                            if (!recievedData.HasError)
+                                recievedData = handleTransactionStatus(receivedData);
                             #endregion
                             #region Handling PosResponse
                             RecievedData recievedData2 = isReport ? parsResponseReport(receivedData) : parsResponse(receivedData);
                             Console.WriteLine(BitConverter.ToString(receivedData));
 
-                            // The error fields come from the transaction-status pass over the same
-                            // frame, not from the header checks above, because recievedData was
-                            // reassigned at the step before.
-                            recievedData2.HasError = recievedData.HasError;
-                            recievedData2.ErrorCode = recievedData.ErrorCode;
-                            recievedData2.ErrorMessage = recievedData.ErrorMessage;
+                            // The error fields come from the header checks above, else from the
+                            // transaction-status pass, unless neither names one and the parser refused
+                            // the reply.
+                            if (recievedData.HasError || !recievedData2.HasError)
+                            {
+                                recievedData2.HasError = recievedData.HasError;
+                                recievedData2.ErrorCode = recievedData.ErrorCode;
+                                recievedData2.ErrorMessage = recievedData.ErrorMessage;
+                            }
                             if (recievedData2.HasError)
                             {
 
@@ -354,6 +360,7 @@ namespace PcPosClassLibrary
         {
             SHA1CryptoServiceProvider sha1 = new SHA1CryptoServiceProvider();
             byte[] digest = sha1.ComputeHash(packet, 0, length);
+            sha1.Dispose();
             Buffer.BlockCopy(digest, 0, packet, length, 20);
         }
 
@@ -1013,6 +1020,7 @@ namespace PcPosClassLibrary
             str = "1245";
             Buffer.BlockCopy(encoding.GetBytes(str), 0, packet, i, 4);
             i += 4;
+            packet[i++] = 28;
             packet[i++] = 28;
             packet[i++] = 28;
             packet[i++] = 28;

@@ -1,5 +1,9 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 using PcPosClassLibrary;
 using PosTerminal;
@@ -7,7 +11,8 @@ using Xunit;
 
 /// <summary>
 /// The library's jobs through its public API, against a fresh stand-in terminal per test (card
-/// balance 1000000, terminal password 1234), over TCP and over a socat pty pair.
+/// balance 1000000, terminal password 1234), over TCP and over a socat pty pair, and replies that
+/// the stand-in never sends, from a one-request listener on 127.0.0.1.
 /// </summary>
 public class PcPosTests : IDisposable
 {
@@ -48,6 +53,53 @@ public class PcPosTests : IDisposable
         pos.DataRecieved -= onReply;
         return reply;
     }
+
+    byte[] request;
+
+    /// <summary>LAN to a listener that keeps one request and answers it with reply, or closes the line (null).</summary>
+    PCPOS Scripted(byte[] reply)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        new Thread(() =>
+        {
+            using (TcpClient client = listener.AcceptTcpClient())
+            {
+                NetworkStream line = client.GetStream();
+                byte[] received = new byte[256];
+                int n = 0;
+                while (n < 16 || n < 36 + received[3])
+                {
+                    int read = line.Read(received, n, received.Length - n);
+                    if (read <= 0)
+                        return;
+                    n += read;
+                }
+                request = new byte[n];
+                Array.Copy(received, request, n);
+                if (reply != null)
+                    line.Write(reply, 0, reply.Length);
+            }
+            listener.Stop();
+        }) { IsBackground = true }.Start();
+        return new PCPOS(((IPEndPoint)listener.LocalEndpoint).Port, "127.0.0.1");
+    }
+
+    /// <summary>A reply frame: the four type bytes in hex, the payload and its SHA-1 digest.</summary>
+    static byte[] Frame(string type, string payload)
+    {
+        byte[] body = Encoding.ASCII.GetBytes(payload);
+        byte[] frame = new byte[36 + body.Length];
+        frame[3] = (byte)body.Length;
+        for (int i = 0; i < 4; i++)
+            frame[4 + i] = Convert.ToByte(type.Substring(2 * i, 2), 16);
+        body.CopyTo(frame, 16);
+        using (SHA1 sha1 = SHA1.Create())
+            sha1.ComputeHash(frame, 0, 16 + body.Length).CopyTo(frame, 16 + body.Length);
+        return frame;
+    }
+
+    const string SaleEndingInItsDate = "1245000\u001c12000\u001c6037991234567890\u001c0001\u001c2026/12/14";
 
     static string Trimmed(string field)
     {
@@ -96,6 +148,26 @@ public class PcPosTests : IDisposable
             Assert.True(reply.HasError);
             Assert.Equal(51, reply.ErrorCode);
         }
+    }
+
+    [Fact]
+    public void RepliesAreReadToTheirLastFieldAndTheirFaultsRaised()
+    {
+        PCPOS pos = Scripted(Frame("02F94570", SaleEndingInItsDate));
+        RecievedData reply = Raised(pos, () => pos.Sale(12000));
+        Approved(reply, "12000");
+        Assert.Equal("2026/12/14", reply.Date);
+
+        byte[] corrupted = Frame("02F94570", SaleEndingInItsDate);
+        corrupted[corrupted.Length - 1] ^= 1;
+        pos = Scripted(corrupted);
+        Assert.True(Raised(pos, () => pos.Sale(12000)).HasError);
+
+        pos = Scripted(Frame("01770170", ""));
+        Assert.Equal(4, Raised(pos, () => pos.Sale(12000)).ErrorCode);
+
+        pos = Scripted(null);
+        Assert.Equal(132, Raised(pos, () => pos.Sale(12000)).ErrorCode);
     }
 
     [Fact]
@@ -164,6 +236,9 @@ public class PcPosTests : IDisposable
             Assert.Equal(sale.SequenceNumber, receipt.SequenceNumber);
             Assert.Equal(sale.ReferenceNumber, receipt.ReferenceNumber);
         }
+        PCPOS scripted = Scripted(Frame("60600000", SaleEndingInItsDate));
+        Raised(scripted, () => scripted.Receipt("30"));
+        Assert.Equal("1245\u001c\u001c\u001c\u001c\u001c\0\0\0\u001e", Encoding.ASCII.GetString(request, 16, request.Length - 36));
     }
 
     [Fact]
@@ -181,7 +256,7 @@ public class PcPosTests : IDisposable
         Approved(Raised(pos, () => pos.eVoucher(1, 10)), "100000");
         Approved(pos.SynceVoucher(2, 5, "30"), "50000");
         Assert.Equal(131, pos.SynceVoucher(1, 0).ErrorCode);
-        Assert.Equal(132, pos.SynceVoucher(1, 3, "1").ErrorCode);
+        Assert.Equal(131, pos.SynceVoucher(1, 3, "1").ErrorCode);
     }
 
     [Fact]
@@ -211,7 +286,7 @@ public class PcPosTests : IDisposable
         Approved(Raised(pos, () => pos.BillPayment("1234567", "4512345")), "45000");
         Approved(pos.SyncBillPayment("1234567", "2012345", "30"), "20000");
         Assert.Equal(131, pos.SyncBillPayment("0", "2012345").ErrorCode);
-        Assert.Throws<FormatException>(() => pos.BillPayment("12a4", "2012345"));
+        Assert.Equal(131, pos.SyncBillPayment("12a4", "2012345").ErrorCode);
     }
 
     [Fact]
