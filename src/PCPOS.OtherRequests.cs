@@ -51,12 +51,12 @@ namespace PcPosClassLibrary
             // The length is split into a high and a low 16-bit half, each written big-endian. For
             // a length of 11 the four bytes are 0, 0, 0, 11. The 100-byte buffer keeps the length
             // far below 65536, so bytes 0 and 1 stay zero.
-            int num1 = (ik / 65536);
-            request[0] = Convert.ToByte(num1 / 256);
-            request[1] = Convert.ToByte(num1 % 256);
-            num1 = (ik % 65536);
-            request[2] = Convert.ToByte(num1 / 256);
-            request[3] = Convert.ToByte(num1 % 256);
+            int len = (ik / 65536);
+            request[0] = Convert.ToByte(len / 256);
+            request[1] = Convert.ToByte(len % 256);
+            len = (ik % 65536);
+            request[2] = Convert.ToByte(len / 256);
+            request[3] = Convert.ToByte(len % 256);
             // create Digest and insert to Packet
             addDigestToPacket(request, ik + 16);
             // The count sent is header plus body plus 20 more bytes, 47 here. The packet is
@@ -100,12 +100,12 @@ namespace PcPosClassLibrary
             // This has the same framing as the cancel command. Only opcode bytes 2 and 3 differ,
             // so the body is again 11 bytes and 47 bytes are sent.
             ik = ik - 16;
-            int num1 = (ik / 65536);
-            request[0] = Convert.ToByte(num1 / 256);
-            request[1] = Convert.ToByte(num1 % 256);
-            num1 = (ik % 65536);
-            request[2] = Convert.ToByte(num1 / 256);
-            request[3] = Convert.ToByte(num1 % 256);
+            int len = (ik / 65536);
+            request[0] = Convert.ToByte(len / 256);
+            request[1] = Convert.ToByte(len % 256);
+            len = (ik % 65536);
+            request[2] = Convert.ToByte(len / 256);
+            request[3] = Convert.ToByte(len % 256);
             // create Digest and insert to Packet
             addDigestToPacket(request, ik + 16);
             sendData(request, ik + 16 + 20);
@@ -189,12 +189,12 @@ namespace PcPosClassLibrary
                 request[ik++] = Convert.ToByte('\u001c');
                 request[ik++] = Convert.ToByte('\u001c');
                 ik = ik - 16;
-                int num1 = (ik / 65536);
-                request[0] = Convert.ToByte(num1 / 256);
-                request[1] = Convert.ToByte(num1 % 256);
-                num1 = (ik % 65536);
-                request[2] = Convert.ToByte(num1 / 256);
-                request[3] = Convert.ToByte(num1 % 256);
+                int len = (ik / 65536);
+                request[0] = Convert.ToByte(len / 256);
+                request[1] = Convert.ToByte(len % 256);
+                len = (ik % 65536);
+                request[2] = Convert.ToByte(len / 256);
+                request[3] = Convert.ToByte(len % 256);
                 // create Digest and insert to Packet
                 addDigestToPacket(request, ik + 16);
                 sendData(request, ik + 16 + 20);
@@ -312,12 +312,12 @@ namespace PcPosClassLibrary
                 request[ik++] = Convert.ToByte(numberToCalculate % 256);
                 // 7. update Len and calculate L0 L1 L2 L3
                 ik = ik - 16;
-                int num1 = (ik / 65536);
-                request[0] = Convert.ToByte(num1 / 256);
-                request[1] = Convert.ToByte(num1 % 256);
-                num1 = (ik % 65536);
-                request[2] = Convert.ToByte(num1 / 256);
-                request[3] = Convert.ToByte(num1 % 256);
+                int len = (ik / 65536);
+                request[0] = Convert.ToByte(len / 256);
+                request[1] = Convert.ToByte(len % 256);
+                len = (ik % 65536);
+                request[2] = Convert.ToByte(len / 256);
+                request[3] = Convert.ToByte(len % 256);
                 // create Digest and insert to Packet
                 addDigestToPacket(request, ik + 16);
                 sendData(request, ik + 16 + 20);
@@ -371,12 +371,12 @@ namespace PcPosClassLibrary
             // The body is 4 serial digits, 1 separator, 1 signal character and 4 separators, 10
             // bytes in total. That gives length bytes 0, 0, 0, 10 and 46 bytes sent.
             ik = ik - 16;
-            int num1 = (ik / 65536);
-            request[0] = Convert.ToByte(num1 / 256);
-            request[1] = Convert.ToByte(num1 % 256);
-            num1 = (ik % 65536);
-            request[2] = Convert.ToByte(num1 / 256);
-            request[3] = Convert.ToByte(num1 % 256);
+            int len = (ik / 65536);
+            request[0] = Convert.ToByte(len / 256);
+            request[1] = Convert.ToByte(len % 256);
+            len = (ik % 65536);
+            request[2] = Convert.ToByte(len / 256);
+            request[3] = Convert.ToByte(len % 256);
             // create Digest and insert to Packet
             addDigestToPacket(request, ik + 16);
             sendData(request, ik + 16 + 20);
@@ -432,12 +432,12 @@ namespace PcPosClassLibrary
             request[ik++] = Convert.ToByte(numberToCalculate % 256);
 
             ik = ik - 16;
-            int num1 = (ik / 65536);
-            request[0] = Convert.ToByte(num1 / 256);
-            request[1] = Convert.ToByte(num1 % 256);
-            num1 = (ik % 65536);
-            request[2] = Convert.ToByte(num1 / 256);
-            request[3] = Convert.ToByte(num1 % 256);
+            int len = (ik / 65536);
+            request[0] = Convert.ToByte(len / 256);
+            request[1] = Convert.ToByte(len % 256);
+            len = (ik % 65536);
+            request[2] = Convert.ToByte(len / 256);
+            request[3] = Convert.ToByte(len % 256);
             // create Digest and insert to Packet
             addDigestToPacket(request, ik + 16);
             sendData(request, ik + 16 + 20);
@@ -491,12 +491,12 @@ namespace PcPosClassLibrary
             // No separators follow the password, so the body ends with its last byte. For sequence
             // 7 and a 4-character password the body is 6 + 3 + 4 + 1 + 4 = 18 bytes.
             ik = ik - 16;
-            int num1 = (ik / 65536);
-            request[0] = Convert.ToByte(num1 / 256);
-            request[1] = Convert.ToByte(num1 % 256);
-            num1 = (ik % 65536);
-            request[2] = Convert.ToByte(num1 / 256);
-            request[3] = Convert.ToByte(num1 % 256);
+            int len = (ik / 65536);
+            request[0] = Convert.ToByte(len / 256);
+            request[1] = Convert.ToByte(len % 256);
+            len = (ik % 65536);
+            request[2] = Convert.ToByte(len / 256);
+            request[3] = Convert.ToByte(len % 256);
             // create Digest and insert to Packet
             addDigestToPacket(request, ik + 16);
             sendData(request, ik + 16 + 20);
@@ -549,12 +549,12 @@ namespace PcPosClassLibrary
                 // Indication fields for Sequence Number
                 request[ik++] = Convert.ToByte('\u001c');
                 ik = ik - 16;
-                int num1 = (ik / 65536);
-                request[0] = Convert.ToByte(num1 / 256);
-                request[1] = Convert.ToByte(num1 % 256);
-                num1 = (ik % 65536);
-                request[2] = Convert.ToByte(num1 / 256);
-                request[3] = Convert.ToByte(num1 % 256);
+                int len = (ik / 65536);
+                request[0] = Convert.ToByte(len / 256);
+                request[1] = Convert.ToByte(len % 256);
+                len = (ik % 65536);
+                request[2] = Convert.ToByte(len / 256);
+                request[3] = Convert.ToByte(len % 256);
                 // create Digest and insert to Packet
                 addDigestToPacket(request, ik + 16);
                 sendData(request, ik + 16 + 20);
@@ -640,12 +640,12 @@ namespace PcPosClassLibrary
                 request[ik++] = Convert.ToByte(numberToCalculate % 256);
 
                 ik = ik - 16;
-                int num1 = (ik / 65536);
-                request[0] = Convert.ToByte(num1 / 256);
-                request[1] = Convert.ToByte(num1 % 256);
-                num1 = (ik % 65536);
-                request[2] = Convert.ToByte(num1 / 256);
-                request[3] = Convert.ToByte(num1 % 256);
+                int len = (ik / 65536);
+                request[0] = Convert.ToByte(len / 256);
+                request[1] = Convert.ToByte(len % 256);
+                len = (ik % 65536);
+                request[2] = Convert.ToByte(len / 256);
+                request[3] = Convert.ToByte(len % 256);
                 // create Digest and insert to Packet
                 addDigestToPacket(request, ik + 16);
                 sendData(request, ik + 16 + 20);
@@ -701,12 +701,12 @@ namespace PcPosClassLibrary
             System.Buffer.BlockCopy(encoding.GetBytes(terminalPassword), 0, request, ik, terminalPassword.Length);
             ik = ik + terminalPassword.Length;
             ik = ik - 16;
-            int num1 = (ik / 65536);
-            request[0] = Convert.ToByte(num1 / 256);
-            request[1] = Convert.ToByte(num1 % 256);
-            num1 = (ik % 65536);
-            request[2] = Convert.ToByte(num1 / 256);
-            request[3] = Convert.ToByte(num1 % 256);
+            int len = (ik / 65536);
+            request[0] = Convert.ToByte(len / 256);
+            request[1] = Convert.ToByte(len % 256);
+            len = (ik % 65536);
+            request[2] = Convert.ToByte(len / 256);
+            request[3] = Convert.ToByte(len % 256);
             // create Digest and insert to Packet
             addDigestToPacket(request, ik + 16);
             sendData(request, ik + 16 + 20);
@@ -766,12 +766,12 @@ namespace PcPosClassLibrary
             request[ik++] = Convert.ToByte(numberToCalculate % 256);
 
             ik = ik - 16;
-            int num1 = (ik / 65536);
-            request[0] = Convert.ToByte(num1 / 256);
-            request[1] = Convert.ToByte(num1 % 256);
-            num1 = (ik % 65536);
-            request[2] = Convert.ToByte(num1 / 256);
-            request[3] = Convert.ToByte(num1 % 256);
+            int len = (ik / 65536);
+            request[0] = Convert.ToByte(len / 256);
+            request[1] = Convert.ToByte(len % 256);
+            len = (ik % 65536);
+            request[2] = Convert.ToByte(len / 256);
+            request[3] = Convert.ToByte(len % 256);
             // create Digest and insert to Packet
             addDigestToPacket(request, ik + 16);
             sendData(request, ik + 16 + 20);

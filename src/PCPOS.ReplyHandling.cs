@@ -17,14 +17,14 @@ namespace PcPosClassLibrary
             int recievedLength = 0;
             int length;
 
-            NetworkStream Stream = client.GetStream();
+            NetworkStream stream = client.GetStream();
             if (client.Connected)
             {
                 try
                 {
                     do
                     {
-                        int count = Stream.Read(header, recievedLength, 16 - recievedLength);
+                        int count = stream.Read(header, recievedLength, 16 - recievedLength);
                         if (count <= 0)
                         {
                             throw new IOException("Connection closed while reading the header.");
@@ -44,7 +44,7 @@ namespace PcPosClassLibrary
                     Console.WriteLine(length);
                     do
                     {
-                        int count = Stream.Read(buffAll, 16 + recievedLength, length + 20 - recievedLength);
+                        int count = stream.Read(buffAll, 16 + recievedLength, length + 20 - recievedLength);
                         if (count <= 0)
                         {
                             throw new IOException("Connection closed while reading the message.");
@@ -117,9 +117,9 @@ namespace PcPosClassLibrary
                             Console.WriteLine("processing finiished");
                         }
                     }
-                    catch (Exception a)
+                    catch (Exception ex)
                     {
-                        this.OnDataRecieved(new DataRecievedArgs { recievedData = new RecievedData { ErrorMessage = a.Message, HasError = true } });
+                        this.OnDataRecieved(new DataRecievedArgs { recievedData = new RecievedData { ErrorMessage = ex.Message, HasError = true } });
                     }
                     Console.WriteLine("end lock");
                 }

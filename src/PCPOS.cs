@@ -12,7 +12,7 @@ namespace PcPosClassLibrary
     public partial class PCPOS : IDisposable
     {
         #region Fields
-        private DataRecievedEventHandler c;
+        private DataRecievedEventHandler dataRecievedHandler;
 
         /// <summary>
         /// The add and remove accessors retry with CompareExchange until no other thread has
@@ -22,27 +22,27 @@ namespace PcPosClassLibrary
         {
             add
             {
-                DataRecievedEventHandler h;
-                DataRecievedEventHandler comparand = this.c;
+                DataRecievedEventHandler handlers;
+                DataRecievedEventHandler comparand = this.dataRecievedHandler;
                 do
                 {
-                    h = comparand;
-                    DataRecievedEventHandler value2 = (DataRecievedEventHandler)Delegate.Combine(h, value);
-                    comparand = Interlocked.CompareExchange<DataRecievedEventHandler>(ref this.c, value2, h);
+                    handlers = comparand;
+                    DataRecievedEventHandler combined = (DataRecievedEventHandler)Delegate.Combine(handlers, value);
+                    comparand = Interlocked.CompareExchange<DataRecievedEventHandler>(ref this.dataRecievedHandler, combined, handlers);
                 }
-                while (comparand != h);
+                while (comparand != handlers);
             }
             remove
             {
-                DataRecievedEventHandler h;
-                DataRecievedEventHandler comparand = this.c;
+                DataRecievedEventHandler handlers;
+                DataRecievedEventHandler comparand = this.dataRecievedHandler;
                 do
                 {
-                    h = comparand;
-                    DataRecievedEventHandler value2 = (DataRecievedEventHandler)Delegate.Remove(h, value);
-                    comparand = Interlocked.CompareExchange<DataRecievedEventHandler>(ref this.c, value2, h);
+                    handlers = comparand;
+                    DataRecievedEventHandler remaining = (DataRecievedEventHandler)Delegate.Remove(handlers, value);
+                    comparand = Interlocked.CompareExchange<DataRecievedEventHandler>(ref this.dataRecievedHandler, remaining, handlers);
                 }
-                while (comparand != h);
+                while (comparand != handlers);
             }
         }
 
@@ -52,9 +52,9 @@ namespace PcPosClassLibrary
         /// </summary>
         protected virtual void OnDataRecieved(DataRecievedArgs e)
         {
-            if (this.c != null)
+            if (this.dataRecievedHandler != null)
             {
-                this.c(this, e);
+                this.dataRecievedHandler(this, e);
             }
         }
 
