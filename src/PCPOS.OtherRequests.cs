@@ -213,7 +213,7 @@ namespace PcPosClassLibrary
                     // are not read as the response to the next command. The HasError test is
                     // always true at this point. In LAN mode there is no port to discard.
                     sp.DiscardInBuffer();
-                };
+                }
                 // Callers receive local validation errors through the same event as terminal
                 // responses, marked with HasError and code 131.
                 OnDataRecieved(new DataRecievedArgs() { recievedData = dataRecieved });
@@ -333,7 +333,7 @@ namespace PcPosClassLibrary
                 if (dataRecieved.HasError == true && sp != null)
                 {
                     sp.DiscardInBuffer();
-                };
+                }
                 OnDataRecieved(new DataRecievedArgs() { recievedData = dataRecieved });
             }//end else
         }
@@ -571,7 +571,7 @@ namespace PcPosClassLibrary
                 if (dataRecieved.HasError == true && sp != null)
                 {
                     sp.DiscardInBuffer();
-                };
+                }
                 OnDataRecieved(new DataRecievedArgs() { recievedData = dataRecieved });
             }//end if Error
              //*********************
@@ -661,7 +661,7 @@ namespace PcPosClassLibrary
                 if (dataRecieved.HasError == true && sp != null)
                 {
                     sp.DiscardInBuffer();
-                };
+                }
                 OnDataRecieved(new DataRecievedArgs() { recievedData = dataRecieved });
             }//end if Error
              //*********************

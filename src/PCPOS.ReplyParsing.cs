@@ -27,22 +27,6 @@ namespace PcPosClassLibrary
 
             {
 
-                byte[] buffer = new byte[data.Length - 20];
-
-                for (int i = 0; i < buffer.Length; i++)
-
-                {
-
-                    buffer[i] = data[i];
-
-                }
-
-            }
-
-
-
-            {
-
                 #region Error Message
 
                 RecievedData rc = new RecievedData();
@@ -437,9 +421,9 @@ namespace PcPosClassLibrary
 
                             rc.ReferenceNumber = encoding.GetString(arrReferenceNumber).TrimEnd('\0');
 
-                            rc.TerminalCode = encoding.GetString(arrTerminalCodeTemp).TrimEnd('\0'); ;
+                            rc.TerminalCode = encoding.GetString(arrTerminalCodeTemp).TrimEnd('\0');
 
-                            rc.MerchantCode = encoding.GetString(arrMerchantCode).TrimEnd('\0'); ;
+                            rc.MerchantCode = encoding.GetString(arrMerchantCode).TrimEnd('\0');
 
                             rc.ErrorMessage = string.Empty;
 
@@ -555,9 +539,9 @@ namespace PcPosClassLibrary
 
                             rc.ReferenceNumber = encoding.GetString(arrReferenceNumber).TrimEnd('\0');
 
-                            rc.TerminalCode = encoding.GetString(arrTerminalCodeTemp).TrimEnd('\0'); ;
+                            rc.TerminalCode = encoding.GetString(arrTerminalCodeTemp).TrimEnd('\0');
 
-                            rc.MerchantCode = encoding.GetString(arrMerchantCode).TrimEnd('\0'); ;
+                            rc.MerchantCode = encoding.GetString(arrMerchantCode).TrimEnd('\0');
 
                             rc.ReportPurchaseSucc = encoding.GetString(arrReportPurchaseSucc);
 
@@ -679,7 +663,7 @@ namespace PcPosClassLibrary
 
                             rc.TerminalCode = encoding.GetString(arrTerminalCodeTemp).TrimEnd('\0');
 
-                            rc.MerchantCode = encoding.GetString(arrMerchantCode).TrimEnd('\0'); ;
+                            rc.MerchantCode = encoding.GetString(arrMerchantCode).TrimEnd('\0');
 
                             rc.ReportPurchaseSucc = encoding.GetString(arrReportPurchaseSucc);
 
@@ -805,9 +789,9 @@ namespace PcPosClassLibrary
 
                             rc.ReferenceNumber = encoding.GetString(arrReferenceNumber).TrimEnd('\0');
 
-                            rc.TerminalCode = encoding.GetString(arrTerminalCodeTemp).TrimEnd('\0'); ;
+                            rc.TerminalCode = encoding.GetString(arrTerminalCodeTemp).TrimEnd('\0');
 
-                            rc.MerchantCode = encoding.GetString(arrMerchantCode).TrimEnd('\0'); ;
+                            rc.MerchantCode = encoding.GetString(arrMerchantCode).TrimEnd('\0');
 
                             rc.ReportPurchaseSucc = encoding.GetString(arrReportPurchaseSucc);
 
@@ -866,20 +850,6 @@ namespace PcPosClassLibrary
         private RecievedData parsResponseReport(byte[] data)
 
         {
-
-            {
-
-                byte[] buffer = new byte[data.Length - 20];
-
-                for (int i = 0; i < buffer.Length; i++)
-
-                {
-
-                    buffer[i] = data[i];
-
-                }
-
-            }
 
             {
 
@@ -1287,9 +1257,9 @@ namespace PcPosClassLibrary
 
                     rc.ReferenceNumber = encoding.GetString(arrReferenceNumber).TrimEnd('\0');
 
-                    rc.TerminalCode = encoding.GetString(arrTerminalCodeTemp).TrimEnd('\0'); ;
+                    rc.TerminalCode = encoding.GetString(arrTerminalCodeTemp).TrimEnd('\0');
 
-                    rc.MerchantCode = encoding.GetString(arrMerchantCode).TrimEnd('\0'); ;
+                    rc.MerchantCode = encoding.GetString(arrMerchantCode).TrimEnd('\0');
 
                     rc.ErrorMessage = string.Empty;
 
@@ -1405,9 +1375,9 @@ namespace PcPosClassLibrary
 
                     rc.ReferenceNumber = encoding.GetString(arrReferenceNumber).TrimEnd('\0');
 
-                    rc.TerminalCode = encoding.GetString(arrTerminalCodeTemp).TrimEnd('\0'); ;
+                    rc.TerminalCode = encoding.GetString(arrTerminalCodeTemp).TrimEnd('\0');
 
-                    rc.MerchantCode = encoding.GetString(arrMerchantCode).TrimEnd('\0'); ;
+                    rc.MerchantCode = encoding.GetString(arrMerchantCode).TrimEnd('\0');
 
                     rc.ReportPurchaseSucc = encoding.GetString(arrReportPurchaseSucc);
 
@@ -1529,7 +1499,7 @@ namespace PcPosClassLibrary
 
                     rc.TerminalCode = encoding.GetString(arrTerminalCodeTemp).TrimEnd('\0');
 
-                    rc.MerchantCode = encoding.GetString(arrMerchantCode).TrimEnd('\0'); ;
+                    rc.MerchantCode = encoding.GetString(arrMerchantCode).TrimEnd('\0');
 
                     rc.ReportPurchaseSucc = encoding.GetString(arrReportPurchaseSucc);
 
@@ -1661,9 +1631,9 @@ namespace PcPosClassLibrary
 
                     rc.ReferenceNumber = encoding.GetString(arrReferenceNumber).TrimEnd('\0');
 
-                    rc.TerminalCode = encoding.GetString(arrTerminalCodeTemp).TrimEnd('\0'); ;
+                    rc.TerminalCode = encoding.GetString(arrTerminalCodeTemp).TrimEnd('\0');
 
-                    rc.MerchantCode = encoding.GetString(arrMerchantCode).TrimEnd('\0'); ;
+                    rc.MerchantCode = encoding.GetString(arrMerchantCode).TrimEnd('\0');
 
                     rc.ReportPurchaseSucc = encoding.GetString(arrReportPurchaseSucc);
 
@@ -1795,9 +1765,9 @@ namespace PcPosClassLibrary
 
                     rc.ReferenceNumber = encoding.GetString(arrReferenceNumber).TrimEnd('\0');
 
-                    rc.TerminalCode = encoding.GetString(arrTerminalCodeTemp).TrimEnd('\0'); ;
+                    rc.TerminalCode = encoding.GetString(arrTerminalCodeTemp).TrimEnd('\0');
 
-                    rc.MerchantCode = encoding.GetString(arrMerchantCode).TrimEnd('\0'); ;
+                    rc.MerchantCode = encoding.GetString(arrMerchantCode).TrimEnd('\0');
 
                     rc.ReportPurchaseSucc = encoding.GetString(arrReportPurchaseSucc);
 
