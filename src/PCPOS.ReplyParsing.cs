@@ -1820,21 +1820,21 @@ namespace PcPosClassLibrary
         private RecievedData setError(int errorNum)
         {
             RecievedData rc = new RecievedData();
-            if (errorNum == 1)
+            if (errorNum == (int)errorTypes.Payload)
             {
                 rc.ErrorMessage = "اطلاعات دریافتی در ترمینال نامعتبر است Payload";
                 rc.HasError = true;
                 rc.ErrorCode = 4;
                 return rc;
             }
-            else if (errorNum == 2)
+            else if (errorNum == (int)errorTypes.Mac)
             {
                 rc.ErrorMessage = "اطلاعات دریافتی در ترمینال نامعتبر است MAC";
                 rc.HasError = true;
                 rc.ErrorCode = 5;
                 return rc;
             }
-            else if (errorNum == 3)
+            else if (errorNum == (int)errorTypes.Other)
             {
                 rc.ErrorMessage = "اطلاعات دریافتی در ترمینال نامعتبر است";
                 rc.HasError = true;
